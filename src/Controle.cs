@@ -1,0 +1,71 @@
+using System;
+using System.Diagnostics;
+using System.Windows.Forms;
+using System.IO;
+using System.Net;
+
+namespace PedEletronico
+{
+    /// <summary>
+    /// Classe para realizar as atualizações
+    /// </summary>
+    public class Controle
+    {
+        private int VersaoAutl;
+        //Verifica se existe alguma atualização.
+        public bool VerificaAtualizacao()
+        {
+            try
+            {
+                AtuVersao.Atualizacao WebSince = new AtuVersao.Atualizacao();
+                ServicePointManager.Expect100Continue = false;
+                VersaoAutl = Convert.ToInt32("0" + Persistencia.BuscaConfig("W_VersaoSoftware"));
+                if (WebSince.VerificarAtualizacao(13, VersaoAutl))
+                {
+                    Geral.Messa.Show("Existe uma nova versão do sistema, apos a instalação abra novamente o sistema");
+
+                    FrmMensProg Frm = new FrmMensProg(this, "Atualiza");
+                    Frm.Mensagem = "Baixando Atualização ... ";
+                    Frm.ShowDialog();
+                    
+                    return true;
+                }
+                else { return false; }
+            }
+            catch
+            {
+                return false;
+            }
+
+        }
+        // Realiza a Atualização do sistema.
+        public void Atualiza()
+        {
+            AtuVersao.Atualizacao WebSince = new AtuVersao.Atualizacao();
+
+            ServicePointManager.Expect100Continue = false;
+
+            string NComp;
+            NComp = WebSince.BaixarAtualizacao(13, ref VersaoAutl);
+            if (File.Exists("C:\\TORVANIX\\Atualizacao.exe"))
+            {
+                File.Delete("C:\\TORVANIX\\Atualizacao.exe");
+            }
+            File.WriteAllBytes("C:\\TORVANIX\\Atualizacao.exe", Convert.FromBase64String(NComp)); ;
+            Persistencia.GravaConfig("W_VersaoSoftware", VersaoAutl.ToString());
+            try
+            {
+                Process.Start("C:\\TORVANIX\\Atualizacao.exe");
+            }
+            catch
+            {
+                Process p = new Process();
+                p = Process.Start("cmd.exe", " /c c:\\TEMPDET\\winrar.exe x -y C:\\TORVANIX\\Atualizacao.exe C:\\TEMPDET");
+                p.WaitForExit();
+                Process.Start("C:\\TEMPDET\\Atualizador.exe");
+            }
+
+            
+        }
+    }
+}

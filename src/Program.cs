@@ -1,0 +1,36 @@
+using System;
+using System.Windows.Forms;
+
+namespace PedEletronico
+{
+    static class Program
+    {
+        /// <summary>
+        /// Ponto de entrada principal para o aplicativo.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            // Upper-casing first lets the case-sensitive Replace match; if the executable is
+            // renamed, DirAtu keeps the full file path.
+            Geral.DirAtu = Application.ExecutablePath.ToUpper().Replace("\\PEDELETRONICO.EXE", "");
+            Application.Run(new FrmPrincipal());
+
+        }
+
+
+    }
+
+    public class Strutura
+    {
+        public struct SizePoint
+        {
+            public int Height;
+            public int Widht;
+            public int Left;
+            public int Top;
+        }
+    }
+}
