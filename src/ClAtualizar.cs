@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Data;
 using System.Data.SQLite;
 using System.Net;
+using System.Configuration;
 
 namespace PedEletronico
 {
@@ -67,7 +68,7 @@ namespace PedEletronico
                 if (CNPJ.Count > 0)
                 {
                     TordeRa.PeDados2 WebDados = new TordeRa.PeDados2();
-                    WebDados.Url = "http://203.0.113.10:81/ws/PeDados2.asmx";
+                    WebDados.Url = ConfigurationManager.AppSettings["PeDados2"];
                     WebDados.Credentials = new NetworkCredential("USUARIO_WS", "SENHA_WS");
                     ServicePointManager.Expect100Continue = false;
                     WebDados.Timeout = 720000;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Data;
 using System.Net;
+using System.Configuration;
 
 
 namespace PedEletronico
@@ -24,7 +25,7 @@ namespace PedEletronico
         {
             
                 WebDados = new TordeRa.PeDados2();
-                WebDados.Url = "http://203.0.113.10:81/ws/PeDados2.asmx";
+                WebDados.Url = ConfigurationManager.AppSettings["PeDados2"];
                 WebDados.Credentials = new NetworkCredential("USUARIO_WS", "SENHA_WS");
          
         }
@@ -35,7 +36,7 @@ namespace PedEletronico
         {
           WebDados = new TordeRa.PeDados2(); 
           ServicePointManager.Expect100Continue = false;
-          WebDados.Url = "http://203.0.113.10:81/ws/PeDados2.asmx";
+          WebDados.Url = ConfigurationManager.AppSettings["PeDados2"];
           WebDados.Credentials = new NetworkCredential("USUARIO_WS", "SENHA_WS");
         }
 

@@ -7,7 +7,7 @@ using PedEletronico.Rotinas;
 using System.Data;
 using System.Drawing.Imaging;
 using PedEletronico.TordeRa;
-using PedEletronico.Strutura;
+using static PedEletronico.Strutura;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using PedEletronico.Properties;
@@ -191,7 +191,7 @@ namespace PedEletronico
             object I3 = Resources.Est3;
 
 
-            Produtos = Persistencia.BuscarProdutos(cli, CodPlano);
+            Produtos = Persistencia.BuscarProdutos();
             Produtos.UpdateAll(i => i.Estoque > 10, b => b.Imagem = I1);
             Produtos.UpdateAll(i => (i.Estoque > 0) && (i.Estoque <= 10), b => b.Imagem = I3);
             Produtos.UpdateAll(i => i.Estoque <= 0, b => b.Imagem = I2);
