@@ -68,7 +68,7 @@ namespace PedEletronico
                 if (CNPJ.Count > 0)
                 {
                     TordeRa.PeDados2 WebDados = new TordeRa.PeDados2();
-                    WebDados.Url = ConfigurationManager.AppSettings["PeDados2"];
+                    WebDados.Url = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["PeDados2"].Value;
                     WebDados.Credentials = new NetworkCredential("USUARIO_WS", "SENHA_WS");
                     ServicePointManager.Expect100Continue = false;
                     WebDados.Timeout = 720000;
@@ -240,6 +240,10 @@ namespace PedEletronico
                                           Convert.ToDouble("0" + DataR.Rows[i].ItemArray.GetValue(11)).ToString("F").Replace(",", "."));
                             CmdProd.ExecuteNonQuery();
                         }
+                        // Every product query of Persistencia filters on Preco_Prod > 0.
+                        CmdProd.Parameters.Clear();
+                        CmdProd.CommandText = "UPDATE Produtos SET Preco_Prod = COALESCE((SELECT PVenda_pre FROM Precos WHERE CodProduto_pre = CodProd_Prod), 0)";
+                        CmdProd.ExecuteNonQuery();
                         IntProd.Commit();
                     }
 

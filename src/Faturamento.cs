@@ -25,7 +25,7 @@ namespace PedEletronico
         {
             
                 WebDados = new TordeRa.PeDados2();
-                WebDados.Url = ConfigurationManager.AppSettings["PeDados2"];
+                WebDados.Url = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["PeDados2"].Value;
                 WebDados.Credentials = new NetworkCredential("USUARIO_WS", "SENHA_WS");
          
         }
@@ -36,7 +36,7 @@ namespace PedEletronico
         {
           WebDados = new TordeRa.PeDados2(); 
           ServicePointManager.Expect100Continue = false;
-          WebDados.Url = ConfigurationManager.AppSettings["PeDados2"];
+          WebDados.Url = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["PeDados2"].Value;
           WebDados.Credentials = new NetworkCredential("USUARIO_WS", "SENHA_WS");
         }
 

@@ -12,8 +12,11 @@ namespace PedEletronico
         {
             Text = "PedEletronico";
             IsMdiContainer = true;
+            Size = new System.Drawing.Size(1100, 720);
             WindowState = FormWindowState.Maximized;
             MenuStrip Menu = new MenuStrip();
+            Menu.Items.Add("Clientes", null, (s, e) => Geral.AbrirForm("PedEletronico.FrmClientes", false, this));
+            Menu.Items.Add("Atualizar cadastros", null, AtualizarCadastros_Click);
             MainMenuStrip = Menu;
             Controls.Add(Menu);
             Load += FrmPrincipal_Load;
@@ -23,11 +26,21 @@ namespace PedEletronico
         {
             Geral.FrmPrinc = this;
             Geral.VerificaAtualizacao();
-            // Com uma versão nova instalada, o sistema fecha para ser aberto de novo.
+            // Com uma versão nova instalada, o sistema fecha para ser aberto de novo, depois que
+            // o Load termina (fechar dentro do Load derruba o Mono).
             if (new Controle().VerificaAtualizacao())
             {
-                Close();
+                BeginInvoke(new MethodInvoker(Close));
             }
+        }
+
+        private void AtualizarCadastros_Click(object sender, EventArgs e)
+        {
+            Geral.IniciarFrmOpaca();
+            FrmMensProg Frm = new FrmMensProg(new ClAtualizar(Geral.DirAtu), "Cadastros");
+            Frm.Mensagem = "Atualizando os cadastros com o distribuidor ... ";
+            Frm.ShowDialog();
+            Geral.FecharFrmOpaca();
         }
     }
 }

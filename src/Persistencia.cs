@@ -116,6 +116,7 @@ namespace PedEletronico
             }
             finally
             {
+                DatR.Close();
             }
         }
 

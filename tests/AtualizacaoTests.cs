@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.IO;
 using Xunit;
 
 namespace PedEletronico.Tests
@@ -24,6 +26,30 @@ namespace PedEletronico.Tests
 
             Assert.Equal(Esquema, Banco.Valor("SELECT group_concat(sql, ';') FROM sqlite_master"));
             Assert.Equal("1", Banco.Valor("SELECT count(*) FROM ConfigGeral"));
+        }
+
+        [Fact]
+        public void Versao_SemNovaNaoMudaNadaEANovaEBaixadaERegistrada()
+        {
+            Geral.VerificaAtualizacao();
+            Persistencia.GravaConfig("W_VersaoSoftware", "7");
+
+            Assert.False(new Controle().VerificaAtualizacao());
+            Assert.Equal("7", Persistencia.BuscaConfig("W_VersaoSoftware"));
+
+            Directory.CreateDirectory(Path.Combine("Atualizacoes", "13"));
+            File.WriteAllBytes(Path.Combine("Atualizacoes", "13", "8.exe"), new byte[] { 77, 90 });
+            try
+            {
+                // O instalador baixado é um programa Windows: aqui ele não pode ser iniciado.
+                Assert.Throws<Win32Exception>(() => new Controle().Atualiza());
+            }
+            finally
+            {
+                Directory.Delete("Atualizacoes", true);
+            }
+            Assert.Equal("8", Persistencia.BuscaConfig("W_VersaoSoftware"));
+            Assert.Equal(new byte[] { 77, 90 }, File.ReadAllBytes("C:\\TORVANIX\\Atualizacao.exe"));
         }
     }
 }

@@ -31,7 +31,8 @@ namespace PedEletronico.Tests
             Persistencia.Connectar();
             Servidor?.Parar();
             Servidor = new Distribuidor.Servidor("Catalogo.xml", "Atualizacoes");
-            Servidor.Iniciar(new[] { ConfigurationManager.AppSettings["PeDados2"], ConfigurationManager.AppSettings["Atualizacao"] });
+            KeyValueConfigurationCollection Enderecos = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings;
+            Servidor.Iniciar(new[] { Enderecos["PeDados2"].Value, Enderecos["Atualizacao"].Value });
         }
 
         public static string Valor(string Sql)

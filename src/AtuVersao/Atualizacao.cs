@@ -12,7 +12,10 @@ namespace PedEletronico.AtuVersao
         /// <remarks/>
         public Atualizacao()
         {
-            this.Url = System.Configuration.ConfigurationManager.AppSettings["Atualizacao"];
+            // O endereço vem do App.config. No Mono, depois que System.Web.Services inicia num
+            // AppDomain que não é o do processo (o dos testes), ConfigurationManager.AppSettings
+            // fica vazio; OpenExeConfiguration continua lendo o arquivo.
+            this.Url = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).AppSettings.Settings["Atualizacao"].Value;
         }
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/VerificarAtualizacao", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
