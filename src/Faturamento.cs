@@ -117,7 +117,18 @@ namespace PedEletronico
             string Tipo = "";
             string Fat = "";
             int Retorno = 0;
-            if (Ped.CodCliente <= 0) { Retorno = 9; }
+            if (Ped.CodCliente <= 0) { Retorno = 9; return Retorno; }
+            if (Ped.TipoFaturamento == "11" && Ped.TipoPagamento == "AP" && Geral.CliTO)
+            {
+                Ped.TipoFaturamento = "63";
+            }
+
+            if (string.IsNullOrEmpty(Ped.TipoPagamento))
+            {
+                MontaTipoCompra(ref Tipo, ref Fat, Ped);
+                Ped.TipoFaturamento = Fat;
+                Ped.TipoPagamento = Tipo;
+            }
             Retorno = WebDados.EnviarPedido(Ped);
             return Retorno;
 

@@ -16,6 +16,7 @@ namespace PedEletronico
             WindowState = FormWindowState.Maximized;
             MenuStrip Menu = new MenuStrip();
             Menu.Items.Add("Clientes", null, (s, e) => Geral.AbrirForm("PedEletronico.FrmClientes", false, this));
+            Menu.Items.Add("Pedidos", null, (s, e) => Geral.AbrirForm("PedEletronico.FrmPedidos", false, this));
             Menu.Items.Add("Atualizar cadastros", null, AtualizarCadastros_Click);
             MainMenuStrip = Menu;
             Controls.Add(Menu);

@@ -17,7 +17,7 @@ namespace PedEletronico.Tests
     public static class Banco
     {
         public const string Arquivo = "C:\\LORREMEX\\Lorremex.s3db";
-        private static Distribuidor.Servidor Servidor;
+        public static Distribuidor.Servidor Servidor { get; private set; }
 
         public static void Novo()
         {
