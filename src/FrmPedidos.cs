@@ -211,6 +211,7 @@ namespace PedEletronico
         {
             string Erro = null;
             Geral.Messa.Show(Texto, TipoMensagem.Progress);
+            Application.DoEvents(); // a caixa aparece antes de a tela esperar o distribuidor
             try
             {
                 Acao();

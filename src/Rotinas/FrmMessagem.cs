@@ -47,7 +47,6 @@ namespace PedEletronico.Rotinas
             {
                 // Sem botão: quem abriu continua trabalhando e fecha a caixa com Fechar.
                 ControlBox = false;
-                Shown += (s, e) => Update();
                 return;
             }
             FlowLayoutPanel Botoes = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40, FlowDirection = FlowDirection.RightToLeft };
