@@ -92,12 +92,12 @@ namespace Distribuidor
                     Resultado = Retorno(Valor("codCliente") + "/" + Valor("numero"));
                     break;
                 case "VerificarAtualizacao":
-                    Resultado = Versoes(Valor("sistema")).Any(v => v > int.Parse(Valor("versao")));
+                    Resultado = Versoes(Valor("sistema")).Keys.Any(v => v > int.Parse(Valor("versao")));
                     break;
                 case "BaixarAtualizacao":
-                    Versao = Versoes(Valor("sistema")).DefaultIfEmpty(0).Max();
-                    string Arquivo = Directory.GetFiles(Path.Combine(PastaAtualizacoes, Valor("sistema"))).FirstOrDefault(a => Path.GetFileNameWithoutExtension(a) == Versao.ToString());
-                    Resultado = Arquivo == null ? "" : Convert.ToBase64String(File.ReadAllBytes(Arquivo));
+                    Dictionary<int, string> Publicadas = Versoes(Valor("sistema"));
+                    Versao = Publicadas.Keys.DefaultIfEmpty(0).Max();
+                    Resultado = Publicadas.Count == 0 ? "" : Convert.ToBase64String(File.ReadAllBytes(Publicadas[Versao.Value]));
                     break;
                 default:
                     throw new NotSupportedException(Metodo);
@@ -187,15 +187,17 @@ namespace Distribuidor
         }
 
         /// <summary>
-        /// Os números de versão publicados para o sistema: os nomes dos arquivos da sua pasta.
+        /// As versões publicadas para o sistema: cada arquivo da sua pasta pelo número do seu nome.
         /// </summary>
-        private IEnumerable<int> Versoes(string Sistema)
+        private Dictionary<int, string> Versoes(string Sistema)
         {
             string Pasta = Path.Combine(PastaAtualizacoes, Sistema);
+            Dictionary<int, string> Arquivos = new Dictionary<int, string>();
             int Numero;
             foreach (string Arquivo in Directory.Exists(Pasta) ? Directory.GetFiles(Pasta) : new string[0])
                 if (int.TryParse(Path.GetFileNameWithoutExtension(Arquivo), out Numero))
-                    yield return Numero;
+                    Arquivos[Numero] = Arquivo;
+            return Arquivos;
         }
 
         /// <summary>

@@ -34,10 +34,5 @@ namespace PedEletronico.Tests
             KeyValueConfigurationCollection Enderecos = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings;
             Servidor.Iniciar(new[] { Enderecos["PeDados2"].Value, Enderecos["Atualizacao"].Value });
         }
-
-        public static string Valor(string Sql)
-        {
-            return Persistencia.ExeculteScalar(Sql);
-        }
     }
 }

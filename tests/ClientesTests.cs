@@ -36,14 +36,14 @@ namespace PedEletronico.Tests
             Assert.Equal("12345678000195", Cli.Cnpj);
             Assert.Equal(5000, Cli.Limite);
             Assert.Equal(4200.5, Cli.Saldo);
-            Assert.Equal("14", Banco.Valor("SELECT count(*) FROM Produtos WHERE Preco_Prod > 0"));
-            Assert.Equal("8,9", Banco.Valor("SELECT Preco_Prod FROM Produtos WHERE CodProd_Prod = '1'"));
+            Assert.Equal("14", Persistencia.ExeculteScalar("SELECT count(*) FROM Produtos WHERE Preco_Prod > 0"));
+            Assert.Equal("8,9", Persistencia.ExeculteScalar("SELECT Preco_Prod FROM Produtos WHERE CodProd_Prod = '1'"));
             Assert.Equal(new[] { "101", "102", "GERAL" }, Persistencia.BuscarPromocoes().Select(p => p.CodPromocao));
-            Assert.Equal("13", Banco.Valor("SELECT count(*) FROM Prom_Produto"));
-            Assert.Equal("28", Banco.Valor("SELECT count(*) FROM Precos"));
-            Assert.Equal("1", Banco.Valor("SELECT count(*) FROM CONDCLI WHERE CodCli_cci = 1"));
-            Assert.Equal("1", Banco.Valor("SELECT count(*) FROM Restricoes WHERE CodCli_rest = 1"));
-            Assert.Equal("PLANO PADRAO ", Banco.Valor("SELECT Descricao_pla FROM Planos"));
+            Assert.Equal("13", Persistencia.ExeculteScalar("SELECT count(*) FROM Prom_Produto"));
+            Assert.Equal("28", Persistencia.ExeculteScalar("SELECT count(*) FROM Precos"));
+            Assert.Equal("1", Persistencia.ExeculteScalar("SELECT count(*) FROM CONDCLI WHERE CodCli_cci = 1"));
+            Assert.Equal("1", Persistencia.ExeculteScalar("SELECT count(*) FROM Restricoes WHERE CodCli_rest = 1"));
+            Assert.Equal("PLANO PADRAO ", Persistencia.ExeculteScalar("SELECT Descricao_pla FROM Planos"));
         }
     }
 }
