@@ -59,7 +59,9 @@ namespace PedEletronico
                     Cliente.Close();
                 }
                 catch
-                {}
+                {
+                    Cliente.Abort();
+                }
 
             }
             catch
@@ -75,19 +77,23 @@ namespace PedEletronico
             List<int> CodClientes = new List<int>();
             StringBuilder Cor = new StringBuilder();
             int Quantidade=0;
+            // Aberta depois da cópia de Clientes em TMPClientes: uma falha daí em diante desfaz todas as fases.
+            SQLiteTransaction Tudo = null;
             try
             {
                 
                 Data = Persistencia.BuscaCNPJS();
                 TordeRa.PeDados2 A = new TordeRa.PeDados2();
-                A.Url = "http://203.0.113.10:8400/ws/PeDados2.asmx";
-                A.Credentials = new System.Net.NetworkCredential("SERVICE_USER", "SERVICE_PASSWORD");
+                System.Configuration.KeyValueConfigurationCollection Config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).AppSettings.Settings;
+                A.Url = Config["PeDados2"].Value;
+                A.Credentials = new System.Net.NetworkCredential(Config["UsuarioWS"].Value, Config["SenhaWS"].Value);
                 ServicePointManager.Expect100Continue = false;
                 A.Timeout = 720000;
                 ds = A.BuscarDadosGeral(Data.ToArray());
                 DataR = ds.Tables["CADPRO"];
                 Persistencia.ExecuteNoQuery("DELETE FROM TMPClientes");
                 Persistencia.ExecuteNoQuery("INSERT INTO TMPClientes(Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Prazo_Cli,Condicao_cli,DescPrazo_Cli,Vendedor_Cli,LimiteDes_Cli) select Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Prazo_Cli,Condicao_cli,DescPrazo_Cli,Vendedor_Cli,LimiteDes_Cli from Clientes");
+                Tudo = Persistencia.cnn.BeginTransaction();
                 Persistencia.ExecuteNoQuery("DELETE FROM Produtos");
                 Thread.Sleep(1000);
                 Geral.FaseAtual = "Atualizando Produtos";
@@ -121,8 +127,8 @@ namespace PedEletronico
                 Quantidade = 0;
                 Cor.Remove(0, Cor.Length);
                 Geral.FaseAtual = "Atualizando Clientes";
-                Geral.Total = DataR.Rows.Count;
                 DataR = ds.Tables["CADCLI"];
+                Geral.Total = DataR.Rows.Count;
                 Persistencia.ExecuteNoQuery("DELETE  FROM Clientes");
                 cmd = new System.Data.SQLite.SQLiteCommand(PedEletronico.Persistencia.cnn);
                 using (SQLiteTransaction tr = Persistencia.cnn.BeginTransaction())
@@ -189,8 +195,8 @@ namespace PedEletronico
                     tr.Commit();
                 }
                 Geral.FaseAtual = "Atualizando Promocoes";
-                Geral.Total = DataR.Rows.Count;
                 DataR = ds.Tables["CADPPR1"];
+                Geral.Total = DataR.Rows.Count;
                 Persistencia.ExecuteNoQuery("DELETE  FROM Promocao");
                 cmd = new System.Data.SQLite.SQLiteCommand(PedEletronico.Persistencia.cnn);
                 using (SQLiteTransaction tr = Persistencia.cnn.BeginTransaction())
@@ -210,8 +216,8 @@ namespace PedEletronico
                     tr.Commit();
                 }
                 Geral.FaseAtual = "Atualizando Promocoes";
-                Geral.Total = DataR.Rows.Count;
                 DataR = ds.Tables["CADPPR2"];
+                Geral.Total = DataR.Rows.Count;
                 Persistencia.ExecuteNoQuery("DELETE  FROM Prom_Produto");
                 cmd = new System.Data.SQLite.SQLiteCommand(PedEletronico.Persistencia.cnn);
                 using (SQLiteTransaction tr = Persistencia.cnn.BeginTransaction())
@@ -238,12 +244,19 @@ namespace PedEletronico
                 {
                     Persistencia.ExecuteNoQuery("UPDATE Clientes set Limite_cli =899999.99,Compras_Cli =9999.99,Saldo_Cli =899999.99  where COALESCE(Saldo_Cli,0)=0");
                 }               
+                Tudo.Commit();
                 
             }
             catch (Exception x)
             {
-                Persistencia.ExecuteNoQuery("DELETE FROM Clientes");
-                Persistencia.ExecuteNoQuery("INSERT INTO Clientes(Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Prazo_Cli,Condicao_cli,DescPrazo_Cli,Vendedor_Cli,LimiteDes_Cli) select Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Prazo_Cli,Condicao_cli,DescPrazo_Cli,Vendedor_Cli,LimiteDes_Cli from TMPClientes");
+                // Sem Tudo, a falha veio antes de TMPClientes ser copiado nesta vez e nada foi apagado.
+                // Dispose desfaz Tudo (Rollback falharia se a transação de uma fase já a desfez).
+                if (Tudo != null)
+                {
+                    Tudo.Dispose();
+                    Persistencia.ExecuteNoQuery("DELETE FROM Clientes");
+                    Persistencia.ExecuteNoQuery("INSERT INTO Clientes(Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Prazo_Cli,Condicao_cli,DescPrazo_Cli,Vendedor_Cli,LimiteDes_Cli) select Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Prazo_Cli,Condicao_cli,DescPrazo_Cli,Vendedor_Cli,LimiteDes_Cli from TMPClientes");
+                }
                 Geral.Messa.Show(x.Message);
             }
         }

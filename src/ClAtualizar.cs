@@ -60,6 +60,8 @@ namespace PedEletronico
             List<int> CodProduto = new List<int>();
             StringBuilder Condicoes = new StringBuilder();
             int q = 0;
+            // Aberta depois da cópia de Clientes em TMPClientes: uma falha daí em diante desfaz todas as fases.
+            SQLiteTransaction Tudo = null;
             try
             {
 
@@ -68,8 +70,9 @@ namespace PedEletronico
                 if (CNPJ.Count > 0)
                 {
                     TordeRa.PeDados2 WebDados = new TordeRa.PeDados2();
-                    WebDados.Url = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["PeDados2"].Value;
-                    WebDados.Credentials = new NetworkCredential("USUARIO_WS", "SENHA_WS");
+                    KeyValueConfigurationCollection Config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings;
+                    WebDados.Url = Config["PeDados2"].Value;
+                    WebDados.Credentials = new NetworkCredential(Config["UsuarioWS"].Value, Config["SenhaWS"].Value);
                     ServicePointManager.Expect100Continue = false;
                     WebDados.Timeout = 720000;
                     ds = WebDados.BuscarDadosGeral(CNPJ.ToArray());
@@ -77,6 +80,7 @@ namespace PedEletronico
                     DataR = ds.Tables["CADPRO"];
                     Persistencia.ExecuteNoQuery("DELETE FROM TMPClientes");
                     Persistencia.ExecuteNoQuery("INSERT INTO TMPClientes(Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Condicao_Cli,Vendedor_Cli,TipoPrc_Cli,LimiteDes_Cli,CondPadrao_cli) select Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Condicao_Cli,Vendedor_Cli,TipoPrc_Cli,LimiteDes_Cli,CondPadrao_cli from Clientes");
+                    Tudo = Persistencia.cnn.BeginTransaction();
                     Persistencia.ExecuteNoQuery("DELETE FROM Produtos");
 
                     //Atualizando Produtos
@@ -118,8 +122,8 @@ namespace PedEletronico
                     q = 0;
                     Condicoes.Remove(0, Condicoes.Length);
                     Geral.FaseAtual = "Atualizando Clientes";
-                    Geral.Total = DataR.Rows.Count;
                     DataR = ds.Tables["CADCLI"];
+                    Geral.Total = DataR.Rows.Count;
                     Persistencia.ExecuteNoQuery("DELETE  FROM Clientes");
                     CmdProd = new SQLiteCommand(Persistencia.cnn);
 
@@ -149,8 +153,8 @@ namespace PedEletronico
                     }
 
                     Geral.FaseAtual = "Atualizando Promocoes";
-                    Geral.Total = DataR.Rows.Count;
                     DataR = ds.Tables["CADPPR1"];
+                    Geral.Total = DataR.Rows.Count;
                     Persistencia.ExecuteNoQuery("DELETE  FROM Promocao");
 
                     CmdProd = new SQLiteCommand(Persistencia.cnn);
@@ -183,8 +187,8 @@ namespace PedEletronico
 
                     }
                     Geral.FaseAtual = "Atualizando Promocoes";
-                    Geral.Total = DataR.Rows.Count;
                     DataR = ds.Tables["CADPPR2"];
+                    Geral.Total = DataR.Rows.Count;
 
                     Persistencia.ExecuteNoQuery("DELETE  FROM Prom_Produto");
                     CmdProd = new SQLiteCommand(Persistencia.cnn);
@@ -215,8 +219,8 @@ namespace PedEletronico
 
 
                     Geral.FaseAtual = "Atualizando Precos";
-                    Geral.Total = DataR.Rows.Count;
                     DataR = ds.Tables["CADPPRECO"];
+                    Geral.Total = DataR.Rows.Count;
                     Persistencia.ExecuteNoQuery("DELETE  FROM Precos");
                     CmdProd = new SQLiteCommand(Persistencia.cnn);
                     using (SQLiteTransaction IntProd = Persistencia.cnn.BeginTransaction())
@@ -248,8 +252,8 @@ namespace PedEletronico
                     }
 
                     Geral.FaseAtual = "Atualizando Condicoes";
-                    Geral.Total = DataR.Rows.Count;
                     DataR = ds.Tables["CADCONDCLI"];
+                    Geral.Total = DataR.Rows.Count;
                     Persistencia.ExecuteNoQuery("DELETE  FROM CONDCLI");
                     CmdProd = new SQLiteCommand(Persistencia.cnn);
                     using (SQLiteTransaction IntProd = Persistencia.cnn.BeginTransaction())
@@ -274,8 +278,8 @@ namespace PedEletronico
 
 
                     Geral.FaseAtual = "Atualizando Restricoes";
-                    Geral.Total = DataR.Rows.Count;
                     DataR = ds.Tables["CADRESTRI"];
+                    Geral.Total = DataR.Rows.Count;
 
                     Persistencia.ExecuteNoQuery("DELETE  FROM Restricoes");
 
@@ -293,8 +297,8 @@ namespace PedEletronico
                     }
 
                     Geral.FaseAtual = "Atualizando Planos";
-                    Geral.Total = DataR.Rows.Count;
                     DataR = ds.Tables["CADPLANOS"];
+                    Geral.Total = DataR.Rows.Count;
 
                     Persistencia.ExecuteNoQuery("DELETE  FROM Planos");
 
@@ -314,7 +318,7 @@ namespace PedEletronico
                                           NomePlano,
                                           Convert.ToDouble("0" + DataR.Rows[i].ItemArray.GetValue(2)).ToString("F").Replace(",", "."),
                                           DataR.Rows[i].ItemArray.GetValue(3),
-                                          Convert.ToDouble(DataR.Rows[i].ItemArray.GetValue(4)).ToString("F").Replace(",", "."),
+                                          Convert.ToDouble("0" + DataR.Rows[i].ItemArray.GetValue(4)).ToString("F").Replace(",", "."),
                                           Geral.LimparCaracteres(Convert.ToString(DataR.Rows[i].ItemArray.GetValue(5))));
                             CmdProd.ExecuteNonQuery();
 
@@ -341,6 +345,7 @@ namespace PedEletronico
                                           " left join temp on codigo = codcli_cci and valor1 = codprod_cci and valor2 = prioridade_cci " +
                                           " where codigo is not null ";
                     CmdProd.ExecuteNonQuery();
+                    Tudo.Commit();
 
                 }
                 else
@@ -350,8 +355,14 @@ namespace PedEletronico
             }
             catch(Exception Ex)
             {
-                Persistencia.ExecuteNoQuery("DELETE FROM Clientes");
-                Persistencia.ExecuteNoQuery("INSERT INTO Clientes(Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Condicao_Cli,Vendedor_Cli,TipoPrc_Cli,LimiteDes_Cli,CondPadrao_cli) select Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Condicao_Cli,Vendedor_Cli,TipoPrc_Cli,LimiteDes_Cli,CondPadrao_cli from TMPClientes");
+                // Sem Tudo, a falha veio antes de TMPClientes ser copiado nesta vez e nada foi apagado.
+                // Dispose desfaz Tudo (Rollback falharia se a transação de uma fase já a desfez).
+                if (Tudo != null)
+                {
+                    Tudo.Dispose();
+                    Persistencia.ExecuteNoQuery("DELETE FROM Clientes");
+                    Persistencia.ExecuteNoQuery("INSERT INTO Clientes(Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Condicao_Cli,Vendedor_Cli,TipoPrc_Cli,LimiteDes_Cli,CondPadrao_cli) select Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Condicao_Cli,Vendedor_Cli,TipoPrc_Cli,LimiteDes_Cli,CondPadrao_cli from TMPClientes");
+                }
                 Geral.Messa.Show(Ex.Message);
             }
         }

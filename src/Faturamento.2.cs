@@ -17,8 +17,9 @@ namespace PedEletronico
         public Faturamento()
         {
             WebDados = new PedEletronico.TordeRa.PeDados2();
-            WebDados.Url = "http://203.0.113.10:8400/ws/PeDados2.asmx";
-            WebDados.Credentials = new System.Net.NetworkCredential("SERVICE_USER", "SERVICE_PASSWORD");
+            System.Configuration.KeyValueConfigurationCollection Config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).AppSettings.Settings;
+            WebDados.Url = Config["PeDados2"].Value;
+            WebDados.Credentials = new System.Net.NetworkCredential(Config["UsuarioWS"].Value, Config["SenhaWS"].Value);
 
         }
 
@@ -26,8 +27,9 @@ namespace PedEletronico
         {
             WebDados = new PedEletronico.TordeRa.PeDados2();
             System.Net.ServicePointManager.Expect100Continue = false;
-            WebDados.Url = "http://203.0.113.10:8400/ws/PeDados2.asmx";
-            WebDados.Credentials = new System.Net.NetworkCredential("SERVICE_USER", "SERVICE_PASSWORD");
+            System.Configuration.KeyValueConfigurationCollection Config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).AppSettings.Settings;
+            WebDados.Url = Config["PeDados2"].Value;
+            WebDados.Credentials = new System.Net.NetworkCredential(Config["UsuarioWS"].Value, Config["SenhaWS"].Value);
         }
 
         private void CriarTables()
@@ -153,7 +155,8 @@ namespace PedEletronico
                 case -7:
                 case 8:
                 case 9:
-                    if (Ped.StatusRet == -7 && !(Itens.Count(b => b.QuantAtendida > 0) > 0))
+                    // Os itens atendidos são os que o retorno (Ret2) traz com quantidade atendida.
+                    if (Ped.StatusRet == -7 && !(Ret2.Rows.Cast<DataRow>().Count(r => Convert.ToInt32("0" + r.ItemArray.GetValue(2)) > 0) > 0))
                         Resul = -1; //nao atendido
                     else
                     {

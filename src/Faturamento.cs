@@ -25,8 +25,9 @@ namespace PedEletronico
         {
             
                 WebDados = new TordeRa.PeDados2();
-                WebDados.Url = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["PeDados2"].Value;
-                WebDados.Credentials = new NetworkCredential("USUARIO_WS", "SENHA_WS");
+                KeyValueConfigurationCollection Config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings;
+                WebDados.Url = Config["PeDados2"].Value;
+                WebDados.Credentials = new NetworkCredential(Config["UsuarioWS"].Value, Config["SenhaWS"].Value);
          
         }
         /// <summary>
@@ -36,8 +37,9 @@ namespace PedEletronico
         {
           WebDados = new TordeRa.PeDados2(); 
           ServicePointManager.Expect100Continue = false;
-          WebDados.Url = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["PeDados2"].Value;
-          WebDados.Credentials = new NetworkCredential("USUARIO_WS", "SENHA_WS");
+          KeyValueConfigurationCollection Config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings;
+          WebDados.Url = Config["PeDados2"].Value;
+          WebDados.Credentials = new NetworkCredential(Config["UsuarioWS"].Value, Config["SenhaWS"].Value);
         }
 
 

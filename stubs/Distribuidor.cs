@@ -201,14 +201,14 @@ namespace Distribuidor
         }
 
         /// <summary>
-        /// Distribuidor.exe config-do-programa [pasta-dos-dados]: escuta nos endereços do
+        /// Distribuidor.exe config-do-programa [pasta-dos-dados]: escuta nos endereços (as urls) do
         /// appSettings do programa até ser encerrado.
         /// </summary>
         static void Main(string[] args)
         {
             string Pasta = args.Length > 1 ? args[1] : AppDomain.CurrentDomain.BaseDirectory;
             Servidor S = new Servidor(Path.Combine(Pasta, "Catalogo.xml"), Path.Combine(Pasta, "Atualizacoes"));
-            S.Iniciar(XDocument.Load(args[0]).Descendants("appSettings").Elements("add").Select(a => (string)a.Attribute("value")));
+            S.Iniciar(XDocument.Load(args[0]).Descendants("appSettings").Elements("add").Select(a => (string)a.Attribute("value")).Where(v => Uri.IsWellFormedUriString(v, UriKind.Absolute)));
             Console.WriteLine("Distribuidor escutando.");
             Thread.Sleep(Timeout.Infinite);
         }

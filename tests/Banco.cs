@@ -19,7 +19,7 @@ namespace PedEletronico.Tests
         public const string Arquivo = "C:\\LORREMEX\\Lorremex.s3db";
         public static Distribuidor.Servidor Servidor { get; private set; }
 
-        public static void Novo()
+        public static void Novo(string Catalogo = "Catalogo.xml")
         {
             Persistencia.cnn.Close();
             File.Delete(Arquivo);
@@ -30,7 +30,7 @@ namespace PedEletronico.Tests
             }
             Persistencia.Connectar();
             Servidor?.Parar();
-            Servidor = new Distribuidor.Servidor("Catalogo.xml", "Atualizacoes");
+            Servidor = new Distribuidor.Servidor(Catalogo, "Atualizacoes");
             KeyValueConfigurationCollection Enderecos = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings;
             Servidor.Iniciar(new[] { Enderecos["PeDados2"].Value, Enderecos["Atualizacao"].Value });
         }

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -44,6 +46,28 @@ namespace PedEletronico.Tests
             Assert.Equal("1", Persistencia.ExeculteScalar("SELECT count(*) FROM CONDCLI WHERE CodCli_cci = 1"));
             Assert.Equal("1", Persistencia.ExeculteScalar("SELECT count(*) FROM Restricoes WHERE CodCli_rest = 1"));
             Assert.Equal("PLANO PADRAO ", Persistencia.ExeculteScalar("SELECT Descricao_pla FROM Planos"));
+        }
+
+        [Fact]
+        public void Cadastros_PlanoSemDescontoEntraEDistribuidorForaDoArNaoTiraOsClientes()
+        {
+            File.WriteAllText("CatalogoPlanoSemDesconto.xml", File.ReadAllText("Catalogo.xml").Replace("<Desconto>0.0</Desconto><Cnpj>", "<Cnpj>"));
+            Banco.Novo("CatalogoPlanoSemDesconto.xml");
+            Geral.VerificaAtualizacao();
+            Persistencia.GravaCNPJCliente("12345678000195");
+
+            new ClAtualizar(Geral.DirAtu).Cadastros();
+
+            Assert.Equal("0", Persistencia.ExeculteScalar("SELECT AcDesc_pla FROM Planos"));
+
+            Banco.Servidor.Parar();
+            // Sem tela, a mensagem do erro não abre e sai de Cadastros como exceção.
+            Assert.ThrowsAny<Exception>(() => new ClAtualizar(Geral.DirAtu).Cadastros());
+
+            Cliente Cli = Persistencia.BuscaClientes().Single();
+            Assert.Equal(1, Cli.Codigo);
+            Assert.Equal(4200.5, Cli.Saldo);
+            Assert.Equal("14", Persistencia.ExeculteScalar("SELECT count(*) FROM Produtos"));
         }
     }
 }
