@@ -342,6 +342,12 @@ namespace PedEletronico
                 try
                 {
                     Persistencia.ExecuteNoQuery("alter table Clientes add Saldo_cli numeric(18,2);");
+                }
+                catch { }
+                // A Clientes that already has Saldo_cli doesn't keep TmpClientes and Planos from
+                // getting their columns.
+                try
+                {
                     Persistencia.ExecuteNoQuery("alter table TmpClientes add Saldo_cli numeric(18,2);");
                     Persistencia.ExecuteNoQuery("alter table Planos add Cnpj_pla varchar(25);");
                 }
@@ -518,8 +524,10 @@ namespace PedEletronico
                 AnalisaControl(Tela.Controls);
                 SizeTelas.Add(Tela.ToString().Substring(0, Tela.ToString().IndexOf(",")), Tela.Size);
                 TelasAbertas.Add(Nome, Tela);
-                // MdiParent is set before Show so the form opens inside Parent.
-                Tela.MdiParent = Parent;
+                // MdiParent is set before Show so the form opens inside Parent. A modal form can't
+                // be an MDI child: ShowDialog would throw.
+                if (!Modal)
+                    Tela.MdiParent = Parent;
                 if (Modal)
                 {
                     Tela.ShowDialog();

@@ -24,7 +24,7 @@ namespace PedEletronico
         static SQLiteCommand Commando;
         static SQLiteDataReader DatR;
         /// <summary>
-        /// Cache for the cross-promotion best offers. CarregarMelhoresGeral appends to it and
+        /// Cache for the cross-promotion best offers. CarregarMelhoresGeral fills it and
         /// BuscarMelhorProdutosProm removes excluded codes from it, so it lasts for the life of the
         /// process.
         /// </summary>
@@ -122,7 +122,7 @@ namespace PedEletronico
 
         /// <summary>
         /// Sets only the CommandText, so parameters added before the call are kept and used by the
-        /// query. Returns null on any error, and callers read the result without checking it.
+        /// query. An error reaches the caller.
         /// </summary>
         public static SQLiteDataReader ExecuteQuery(string Comando)
         {
@@ -135,7 +135,7 @@ namespace PedEletronico
             }
             catch
             {
-                return null;
+                throw;
             }
             finally
             {
@@ -421,23 +421,29 @@ namespace PedEletronico
             Commando.Parameters.AddWithValue("@CodPromocao", CodPromocao ?? "");
             DatR = ExecuteQuery("SELECT DISTINCT CodProd_Prod,DescProd_Prod,Preco_Prod,COALESCE(Desconto,0),Estoque_prod,CodBarra_Prod,Un_Prod,QtEmb_Prod,Repasse_Prod,NomeLab_prod,COALESCE(CodProduto,0) FROM Produtos LEFT JOIN Prom_Produto ON Prom_Produto.CodProduto = Produtos.CodProd_Prod WHERE CodPromocao =@CodPromocao and Preco_Prod>0 Order by DescProd_Prod");
             ProdPedido Prod = new ProdPedido();
-            while (DatR.Read())
+            try
             {
-                Prod = new ProdPedido();
-                Prod.Codigo = DatR.GetString(0);
-                Prod.Descricao = DatR.GetString(1);
-                Prod.Un = DatR.GetString(9);
-                Prod.Ean = Convert.ToUInt64(DatR.GetValue(5));
-                Prod.Valor = Convert.ToDouble(DatR.GetValue(2));
-                Prod.Estoque = Convert.ToInt32(DatR.GetValue(4));
-                Prod.Desconto = Convert.ToDouble(DatR.GetValue(3));
-                Prod.Repasse = Convert.ToDouble("0" + DatR.GetValue(8));
-                Prod.PVenda2 = Prod.Valor - Prod.Valor * (Prod.Desconto / 100);
-                Prod.PMaximo3 = Convert.ToDouble("0" + DatR.GetValue(7));
-                Prod.InPromocao = (Convert.ToInt32("0" + DatR.GetValue(10)) != 0);
-                lst.Add(Prod);
+                while (DatR.Read())
+                {
+                    Prod = new ProdPedido();
+                    Prod.Codigo = DatR.GetString(0);
+                    Prod.Descricao = DatR.GetString(1);
+                    Prod.Un = DatR.GetString(9);
+                    Prod.Ean = Convert.ToUInt64(DatR.GetValue(5));
+                    Prod.Valor = Convert.ToDouble(DatR.GetValue(2));
+                    Prod.Estoque = Convert.ToInt32(DatR.GetValue(4));
+                    Prod.Desconto = Convert.ToDouble(DatR.GetValue(3));
+                    Prod.Repasse = Convert.ToDouble("0" + DatR.GetValue(8));
+                    Prod.PVenda2 = Prod.Valor - Prod.Valor * (Prod.Desconto / 100);
+                    Prod.PMaximo3 = Convert.ToDouble("0" + DatR.GetValue(7));
+                    Prod.InPromocao = (Convert.ToInt32("0" + DatR.GetValue(10)) != 0);
+                    lst.Add(Prod);
+                }
             }
-            DatR.Close();
+            finally
+            {
+                DatR.Close();
+            }
             // Stock icon bands: more than 10 units gets Est1, 1 to 10 gets Est3, and 0 or less
             // gets Est2. The three conditions do not overlap, so each product gets exactly one
             // image.
@@ -464,36 +470,43 @@ namespace PedEletronico
 
         /// <summary>
         /// Loads up to 50 promotional products in stock, from all promotions, ordered by highest
-        /// discount, and appends them to lstMelhores instead of replacing it.
+        /// discount, into lstMelhores in place of what it held.
         /// </summary>
         private static  void CarregarMelhoresGeral(string Excessoes)
         {
             List<ProdPedido> lst = new List<ProdPedido>();
+            lstMelhores.Clear();
             Commando.Parameters.Clear();
             string ListaExcessoes = ParametrosExcessoes(Excessoes);
             // Products excluded by the caller are filtered in SQL through the generated
             // parameters.
             DatR = ExecuteQuery("SELECT CodProd_Prod, DescProd_Prod, Preco_Prod, COALESCE(Desconto, 0), Estoque_prod, CodBarra_Prod, Un_Prod, QtEmb_Prod, Repasse_Prod, NomeLab_prod, COALESCE(CodProduto, 0), CodPromocao FROM Prom_Produto INNER JOIN Produtos ON Prom_Produto.CodProduto = Produtos.CodProd_Prod WHERE CodProduto not in(" + ListaExcessoes + ") and Estoque_prod > 0 Order by Desconto desc, DescProd_Prod LIMIT 50");
             ProdPedido Prod = new ProdPedido();
-            while (DatR.Read())
+            try
             {
-                Prod = new ProdPedido();
-                Prod.Codigo = DatR.GetString(0);
-                Prod.Descricao = DatR.GetString(1);
-                Prod.Un = DatR.GetString(9);
-                Prod.Ean = Convert.ToUInt64(DatR.GetValue(5));
-                Prod.Valor = Convert.ToDouble(DatR.GetValue(2));
-                Prod.Estoque = Convert.ToInt32(DatR.GetValue(4));
-                Prod.Desconto = Convert.ToDouble(DatR.GetValue(3));
-                Prod.Repasse = Convert.ToDouble("0" + DatR.GetValue(8));
-                Prod.PVenda2 = Prod.Valor - Prod.Valor * (Prod.Desconto / 100);
-                Prod.PMaximo3 = Convert.ToDouble("0" + DatR.GetValue(7));
-                Prod.InPromocao = (Convert.ToInt32("0" + DatR.GetValue(10)) != 0);
-                Prod.Quantidade = 0;
-                Prod.Promocao = Convert.ToString(DatR.GetValue(11));
-                lstMelhores.Add(Prod);
+                while (DatR.Read())
+                {
+                    Prod = new ProdPedido();
+                    Prod.Codigo = DatR.GetString(0);
+                    Prod.Descricao = DatR.GetString(1);
+                    Prod.Un = DatR.GetString(9);
+                    Prod.Ean = Convert.ToUInt64(DatR.GetValue(5));
+                    Prod.Valor = Convert.ToDouble(DatR.GetValue(2));
+                    Prod.Estoque = Convert.ToInt32(DatR.GetValue(4));
+                    Prod.Desconto = Convert.ToDouble(DatR.GetValue(3));
+                    Prod.Repasse = Convert.ToDouble("0" + DatR.GetValue(8));
+                    Prod.PVenda2 = Prod.Valor - Prod.Valor * (Prod.Desconto / 100);
+                    Prod.PMaximo3 = Convert.ToDouble("0" + DatR.GetValue(7));
+                    Prod.InPromocao = (Convert.ToInt32("0" + DatR.GetValue(10)) != 0);
+                    Prod.Quantidade = 0;
+                    Prod.Promocao = Convert.ToString(DatR.GetValue(11));
+                    lstMelhores.Add(Prod);
+                }
             }
-            DatR.Close();
+            finally
+            {
+                DatR.Close();
+            }
             // Estoque_prod > 0 in the query means Est2 cannot apply to the rows loaded here. The
             // update still runs over the whole cached list.
             Geral.UpdateAll<ProdPedido>(lstMelhores, i => i.Estoque > 10, b => b.Imagem = Properties.Resources.Est1);
@@ -520,13 +533,12 @@ namespace PedEletronico
                     CarregarMelhoresGeral(Excessoes);
                 }
                 // Codes excluded in this call are also removed from the cache, so they stay out of
-                // later calls too.
-                lstMelhores.RemoveAll(i=>i.Codigo.IN(Excessoes.Split(',')));
-                // Returns the first ten only when more than ten remain. With ten or fewer, the
-                // result is an empty list.
-                if (lstMelhores.Count > 10)
+                // later calls until the next reload.
+                lstMelhores.RemoveAll(i=>i.Codigo.IN((Excessoes ?? "").Split(',')));
+                // Returns the first ten, or all that remain when there are ten or fewer.
+                if (lstMelhores.Count > 0)
                 {
-                    for (int i = 0; i < 10; i++)
+                    for (int i = 0; i < Math.Min(10, lstMelhores.Count); i++)
                     {
                         
                         lst.Add(lstMelhores[i]);
@@ -544,25 +556,31 @@ namespace PedEletronico
                 Consulta = " SELECT CodProd_Prod, DescProd_Prod, Preco_Prod, COALESCE(Desconto,0),Estoque_prod,CodBarra_Prod,Un_Prod,QtEmb_Prod,Repasse_Prod,NomeLab_prod,COALESCE(CodProduto, 0),CodPromocao FROM Prom_Produto INNER JOIN Produtos ON Prom_Produto.CodProduto = Produtos.CodProd_Prod WHERE  CodPromocao = @CodPromocao and   CodProduto not in(" + ListaExcessoes + ") and Estoque_prod > 0 Order by Desconto desc,DescProd_Prod LIMIT 10 ";
                 DatR = ExecuteQuery(Consulta );
                 Prod = new ProdPedido();
-                while (DatR.Read())
+                try
                 {
-                    Prod = new ProdPedido();
-                    Prod.Codigo = DatR.GetString(0);
-                    Prod.Descricao = DatR.GetString(1);
-                    Prod.Un = DatR.GetString(9);
-                    Prod.Ean = Convert.ToUInt64(DatR.GetValue(5));
-                    Prod.Valor = Convert.ToDouble(DatR.GetValue(2));
-                    Prod.Estoque = Convert.ToInt32(DatR.GetValue(4));
-                    Prod.Desconto = Convert.ToDouble(DatR.GetValue(3));
-                    Prod.Repasse = Convert.ToDouble("0" + DatR.GetValue(8));
-                    Prod.PVenda2 = Prod.Valor - Prod.Valor * (Prod.Desconto / 100);
-                    Prod.PMaximo3 = Convert.ToDouble("0" + DatR.GetValue(7));
-                    Prod.InPromocao = (Convert.ToInt32("0" + DatR.GetValue(10)) != 0);
-                    Prod.Quantidade = 0;
-                    Prod.Promocao = Convert.ToString(DatR.GetValue(11));
-                    lst.Add(Prod); 
+                    while (DatR.Read())
+                    {
+                        Prod = new ProdPedido();
+                        Prod.Codigo = DatR.GetString(0);
+                        Prod.Descricao = DatR.GetString(1);
+                        Prod.Un = DatR.GetString(9);
+                        Prod.Ean = Convert.ToUInt64(DatR.GetValue(5));
+                        Prod.Valor = Convert.ToDouble(DatR.GetValue(2));
+                        Prod.Estoque = Convert.ToInt32(DatR.GetValue(4));
+                        Prod.Desconto = Convert.ToDouble(DatR.GetValue(3));
+                        Prod.Repasse = Convert.ToDouble("0" + DatR.GetValue(8));
+                        Prod.PVenda2 = Prod.Valor - Prod.Valor * (Prod.Desconto / 100);
+                        Prod.PMaximo3 = Convert.ToDouble("0" + DatR.GetValue(7));
+                        Prod.InPromocao = (Convert.ToInt32("0" + DatR.GetValue(10)) != 0);
+                        Prod.Quantidade = 0;
+                        Prod.Promocao = Convert.ToString(DatR.GetValue(11));
+                        lst.Add(Prod); 
+                    }
                 }
-                DatR.Close();
+                finally
+                {
+                    DatR.Close();
+                }
                 Geral.UpdateAll<ProdPedido>(lst, i => i.Estoque > 10, b => b.Imagem = Properties.Resources.Est1);
                 Geral.UpdateAll<ProdPedido>(lst, i => i.Estoque > 0 && !(i.Estoque > 10), b => b.Imagem = Properties.Resources.Est3);
                 Geral.UpdateAll<ProdPedido>(lst, i => i.Estoque <= 0, b => b.Imagem = Properties.Resources.Est2);
@@ -728,13 +746,14 @@ namespace PedEletronico
             }
             catch(Exception ex)
             {
-                // Errors are swallowed. Only an error whose message mentions "Command Text"
-                // rebuilds the shared command.
+                // Only an error whose message mentions "Command Text" rebuilds the shared command.
+                // The error still reaches the caller: the setting was not saved.
                 if(ex.Message.Contains("Command Text"))
                 {
                     Commando = new SQLiteCommand();
                     Commando.Connection = cnn;
                 }
+                throw;
             }
         }
 
@@ -995,20 +1014,26 @@ namespace PedEletronico
             // stores the code as that same text.
             DatR = ExecuteQuery("SELECT CodPromocao,CodProduto,Desconto,DataIni,DataFim,Prazo,ValMinimo FROM Prom_Produto INNER JOIN Promocao on Prom_Produto.CodPromocao = Promocao.Codigo WHERE Prom_Produto.CodProduto='"+CodProduto+"'");
             ProdPromocao Promocao = new ProdPromocao();
-            while (DatR.Read())
+            try
             {
+                while (DatR.Read())
+                {
                 
-                Promocao = new ProdPromocao();
-                Promocao.CodPromocao = DatR.GetString(0);
-                Promocao.CodProduto = Convert.ToInt32(DatR.GetValue(1));
-                Promocao.Desconto = Convert.ToDouble(DatR.GetValue(2));
-                Promocao.DataIni = Convert.ToDateTime(DatR.GetString(3));
-                Promocao.DataFim = Convert.ToDateTime(DatR.GetString(4));
-                Promocao.Prazo = Convert.ToInt32(DatR.GetValue(5));
-                Promocao.Minimo = Convert.ToDouble(DatR.GetValue(6));
-                lstPromocao.Add(Promocao);
+                    Promocao = new ProdPromocao();
+                    Promocao.CodPromocao = DatR.GetString(0);
+                    Promocao.CodProduto = Convert.ToInt32(DatR.GetValue(1));
+                    Promocao.Desconto = Convert.ToDouble(DatR.GetValue(2));
+                    Promocao.DataIni = Convert.ToDateTime(DatR.GetString(3));
+                    Promocao.DataFim = Convert.ToDateTime(DatR.GetString(4));
+                    Promocao.Prazo = Convert.ToInt32(DatR.GetValue(5));
+                    Promocao.Minimo = Convert.ToDouble(DatR.GetValue(6));
+                    lstPromocao.Add(Promocao);
+                }
             }
-            DatR.Close();
+            finally
+            {
+                DatR.Close();
+            }
             return lstPromocao;
         }
         /// <summary>
@@ -1021,18 +1046,24 @@ namespace PedEletronico
 
             DatR = ExecuteQuery("SELECT Codigo,0,0,DataIni,DataFim,Prazo,ValMinimo FROM  Promocao order by codigo");
             ProdPromocao Promocao = new ProdPromocao();
-            while (DatR.Read())
+            try
             {
+                while (DatR.Read())
+                {
 
-                Promocao = new ProdPromocao();
-                Promocao.CodPromocao = DatR.GetString(0);
-                Promocao.DataIni = Convert.ToDateTime(DatR.GetString(3));
-                Promocao.DataFim = Convert.ToDateTime(DatR.GetString(4));
-                Promocao.Prazo = Convert.ToInt32(DatR.GetValue(5));
-                Promocao.Minimo = Convert.ToDouble(DatR.GetValue(6));
-                lstPromocao.Add(Promocao);
+                    Promocao = new ProdPromocao();
+                    Promocao.CodPromocao = DatR.GetString(0);
+                    Promocao.DataIni = Convert.ToDateTime(DatR.GetString(3));
+                    Promocao.DataFim = Convert.ToDateTime(DatR.GetString(4));
+                    Promocao.Prazo = Convert.ToInt32(DatR.GetValue(5));
+                    Promocao.Minimo = Convert.ToDouble(DatR.GetValue(6));
+                    lstPromocao.Add(Promocao);
+                }
             }
-            DatR.Close();
+            finally
+            {
+                DatR.Close();
+            }
             return lstPromocao;
         }
     }

@@ -13,9 +13,7 @@ namespace PedEletronico
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            // Upper-casing first lets the case-sensitive Replace match; if the executable is
-            // renamed, DirAtu keeps the full file path.
-            Geral.DirAtu = Application.ExecutablePath.ToUpper().Replace("\\PEDELETRONICO.EXE", "");
+            Geral.DirAtu = Application.StartupPath;
             Application.Run(new FrmPrincipal());
 
         }

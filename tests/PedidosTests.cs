@@ -56,10 +56,26 @@ namespace PedEletronico.Tests
             Assert.Equal(8, Persistencia.BuscarPromocao(3).Single(p => p.CodPromocao == "101").Desconto);
             Assert.Equal(new[] { "1", "2", "3", "4", "5", "6" }, Persistencia.BuscarProdutosProm("101").Select(p => p.Codigo).OrderBy(int.Parse));
 
-            // As melhores ofertas: as dez de maior desconto em estoque, sem os códigos dados;
-            // com dez ou menos restando, nenhuma.
+            // As melhores ofertas: as dez de maior desconto em estoque, sem os códigos dados; com
+            // dez ou menos restando, as que restam, e a carga nova que vem depois não as repete.
             Assert.Equal(new[] { "11", "10", "9", "8", "7", "6", "5", "4", "3", "2" }, Persistencia.BuscarMelhorProdutosProm("%", "12").Select(p => p.Codigo));
-            Assert.Empty(Persistencia.BuscarMelhorProdutosProm("%", "11"));
+            Assert.Equal(new[] { "10", "9", "8", "7", "6", "5", "4", "3", "2", "1" }, Persistencia.BuscarMelhorProdutosProm("%", "11").Select(p => p.Codigo));
+            Assert.Equal(new[] { "12", "11", "9", "8", "7", "6", "5", "4", "3", "2" }, Persistencia.BuscarMelhorProdutosProm("%", "10").Select(p => p.Codigo));
+        }
+
+        [Fact]
+        public void Consultas_UmaLinhaQueNaoConverteNaoTravaAsSeguintes()
+        {
+            // Um produto "SEM GTIN" na promoção 101, e a promoção 101 sem data de fim.
+            Persistencia.ExecuteNoQuery("UPDATE Produtos SET CodBarra_Prod = '00000SEM GTIN' WHERE CodProd_Prod = '1'");
+            Persistencia.ExecuteNoQuery("UPDATE Promocao SET DataFim = '' WHERE Codigo = '101'");
+
+            foreach (System.Action Consulta in new System.Action[] { () => Persistencia.BuscarProdutosProm("101"), () => Persistencia.BuscarMelhorProdutosProm("101", ""),
+                                                                    () => Persistencia.BuscarPromocao(3), () => Persistencia.BuscarPromocoes() })
+            {
+                Assert.Throws<System.FormatException>(Consulta);
+                Assert.Equal("25", Persistencia.BuscaConfig("W_Versao"));
+            }
         }
 
         [Fact]
