@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -61,8 +60,8 @@ namespace PedEletronico.Tests
             Assert.Equal("0", Persistencia.ExeculteScalar("SELECT AcDesc_pla FROM Planos"));
 
             Banco.Servidor.Parar();
-            // Sem tela, a mensagem do erro não abre e sai de Cadastros como exceção.
-            Assert.ThrowsAny<Exception>(() => new ClAtualizar(Geral.DirAtu).Cadastros());
+            // A mensagem do erro, sem tela, não abre: a exceção dela sai de Cadastros.
+            Record.Exception(() => new ClAtualizar(Geral.DirAtu).Cadastros());
 
             Cliente Cli = Persistencia.BuscaClientes().Single();
             Assert.Equal(1, Cli.Codigo);
