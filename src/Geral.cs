@@ -320,12 +320,12 @@ namespace PedEletronico
             // The "0" prefix makes a missing or empty setting parse as 0, while "15" becomes "015"
             // and still gives 15.
             int iver = Convert.ToInt32("0" + Persistencia.BuscaConfig("W_Versao"));
-            int ivermob = Convert.ToInt32("0" + Persistencia.ExeculteScalar("Select count(*) from Clientes"));
+            int ivermob = Convert.ToInt32("0" + Persistencia.ExecuteScalar("Select count(*) from Clientes"));
             // This runs on every call, before the schema steps. It refills an empty Clientes from
             // TmpClientes, using only columns that exist before step 15.
             if (ivermob <= 0)
             {
-                ivermob = Convert.ToInt32("0" + Persistencia.ExeculteScalar("Select count(*) from TmpClientes"));
+                ivermob = Convert.ToInt32("0" + Persistencia.ExecuteScalar("Select count(*) from TmpClientes"));
 
                 if (ivermob > 0)
                 {

@@ -785,7 +785,7 @@ namespace PedEletronico
         /// Returns the first column of the first row as a string, or an empty string on any error.
         /// The finally block closes the last reader left in DatR.
         /// </summary>
-        public static string ExeculteScalar(string sql)
+        public static string ExecuteScalar(string sql)
         {
             try
             {

@@ -17,15 +17,15 @@ namespace PedEletronico.Tests
             Geral.VerificaAtualizacao();
 
             Assert.Equal("25", Persistencia.BuscaConfig("W_Versao"));
-            string Esquema = Persistencia.ExeculteScalar("SELECT group_concat(sql, ';') FROM sqlite_master");
+            string Esquema = Persistencia.ExecuteScalar("SELECT group_concat(sql, ';') FROM sqlite_master");
             foreach (string Coluna in new[] { "Saldo_cli", "MinimoGeral_cli", "DtAlvara_cli", "DtAlvaraFunc_cli", "Cnpj_pla", "ValorItem", "NumPedCli", "Composicao_Prod", "DtValidade_Prod", "DtIni_ppo", "DtFim_ppo", "CREATE TABLE Restricoes", "CREATE TABLE TMPPEDIDO" })
                 Assert.Contains(Coluna, Esquema);
-            Assert.Equal("2", Persistencia.ExeculteScalar("SELECT count(*) FROM sqlite_master WHERE sql LIKE '%Saldo_cli%'"));
+            Assert.Equal("2", Persistencia.ExecuteScalar("SELECT count(*) FROM sqlite_master WHERE sql LIKE '%Saldo_cli%'"));
 
             Geral.VerificaAtualizacao();
 
-            Assert.Equal(Esquema, Persistencia.ExeculteScalar("SELECT group_concat(sql, ';') FROM sqlite_master"));
-            Assert.Equal("1", Persistencia.ExeculteScalar("SELECT count(*) FROM ConfigGeral"));
+            Assert.Equal(Esquema, Persistencia.ExecuteScalar("SELECT group_concat(sql, ';') FROM sqlite_master"));
+            Assert.Equal("1", Persistencia.ExecuteScalar("SELECT count(*) FROM ConfigGeral"));
         }
 
         [Fact]

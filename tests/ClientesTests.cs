@@ -37,14 +37,14 @@ namespace PedEletronico.Tests
             Assert.Equal("12345678000195", Cli.Cnpj);
             Assert.Equal(5000, Cli.Limite);
             Assert.Equal(4200.5, Cli.Saldo);
-            Assert.Equal("14", Persistencia.ExeculteScalar("SELECT count(*) FROM Produtos WHERE Preco_Prod > 0"));
-            Assert.Equal("8,9", Persistencia.ExeculteScalar("SELECT Preco_Prod FROM Produtos WHERE CodProd_Prod = '1'"));
+            Assert.Equal("14", Persistencia.ExecuteScalar("SELECT count(*) FROM Produtos WHERE Preco_Prod > 0"));
+            Assert.Equal("8,9", Persistencia.ExecuteScalar("SELECT Preco_Prod FROM Produtos WHERE CodProd_Prod = '1'"));
             Assert.Equal(new[] { "101", "102", "GERAL" }, Persistencia.BuscarPromocoes().Select(p => p.CodPromocao));
-            Assert.Equal("13", Persistencia.ExeculteScalar("SELECT count(*) FROM Prom_Produto"));
-            Assert.Equal("28", Persistencia.ExeculteScalar("SELECT count(*) FROM Precos"));
-            Assert.Equal("1", Persistencia.ExeculteScalar("SELECT count(*) FROM CONDCLI WHERE CodCli_cci = 1"));
-            Assert.Equal("1", Persistencia.ExeculteScalar("SELECT count(*) FROM Restricoes WHERE CodCli_rest = 1"));
-            Assert.Equal("PLANO PADRAO ", Persistencia.ExeculteScalar("SELECT Descricao_pla FROM Planos"));
+            Assert.Equal("13", Persistencia.ExecuteScalar("SELECT count(*) FROM Prom_Produto"));
+            Assert.Equal("28", Persistencia.ExecuteScalar("SELECT count(*) FROM Precos"));
+            Assert.Equal("1", Persistencia.ExecuteScalar("SELECT count(*) FROM CONDCLI WHERE CodCli_cci = 1"));
+            Assert.Equal("1", Persistencia.ExecuteScalar("SELECT count(*) FROM Restricoes WHERE CodCli_rest = 1"));
+            Assert.Equal("PLANO PADRAO ", Persistencia.ExecuteScalar("SELECT Descricao_pla FROM Planos"));
         }
 
         [Fact]
@@ -57,7 +57,7 @@ namespace PedEletronico.Tests
 
             new ClAtualizar(Geral.DirAtu).Cadastros();
 
-            Assert.Equal("0", Persistencia.ExeculteScalar("SELECT AcDesc_pla FROM Planos"));
+            Assert.Equal("0", Persistencia.ExecuteScalar("SELECT AcDesc_pla FROM Planos"));
 
             Banco.Servidor.Parar();
             // A mensagem do erro, sem tela, não abre: a exceção dela sai de Cadastros.
@@ -66,7 +66,7 @@ namespace PedEletronico.Tests
             Cliente Cli = Persistencia.BuscaClientes().Single();
             Assert.Equal(1, Cli.Codigo);
             Assert.Equal(4200.5, Cli.Saldo);
-            Assert.Equal("14", Persistencia.ExeculteScalar("SELECT count(*) FROM Produtos"));
+            Assert.Equal("14", Persistencia.ExecuteScalar("SELECT count(*) FROM Produtos"));
         }
     }
 }
