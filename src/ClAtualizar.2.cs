@@ -73,7 +73,7 @@ namespace PedEletronico
         }
         public void Cadastros()
         {
-            List<long> Data;
+            List<long> CNPJ;
             List<int> CodClientes = new List<int>();
             StringBuilder Cor = new StringBuilder();
             int Quantidade=0;
@@ -82,14 +82,14 @@ namespace PedEletronico
             try
             {
                 
-                Data = Persistencia.BuscaCNPJS();
-                TordeRa.PeDados2 A = new TordeRa.PeDados2();
+                CNPJ = Persistencia.BuscaCNPJS();
+                TordeRa.PeDados2 WebDados = new TordeRa.PeDados2();
                 System.Configuration.KeyValueConfigurationCollection Config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).AppSettings.Settings;
-                A.Url = Config["PeDados2"].Value;
-                A.Credentials = new System.Net.NetworkCredential(Config["UsuarioWS"].Value, Config["SenhaWS"].Value);
+                WebDados.Url = Config["PeDados2"].Value;
+                WebDados.Credentials = new System.Net.NetworkCredential(Config["UsuarioWS"].Value, Config["SenhaWS"].Value);
                 ServicePointManager.Expect100Continue = false;
-                A.Timeout = 720000;
-                ds = A.BuscarDadosGeral(Data.ToArray());
+                WebDados.Timeout = 720000;
+                ds = WebDados.BuscarDadosGeral(CNPJ.ToArray());
                 DataR = ds.Tables["CADPRO"];
                 Persistencia.ExecuteNoQuery("DELETE FROM TMPClientes");
                 Persistencia.ExecuteNoQuery("INSERT INTO TMPClientes(Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Prazo_Cli,Condicao_cli,DescPrazo_Cli,Vendedor_Cli,LimiteDes_Cli) select Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Prazo_Cli,Condicao_cli,DescPrazo_Cli,Vendedor_Cli,LimiteDes_Cli from Clientes");

@@ -57,7 +57,7 @@ namespace PedEletronico
         {
         
             List<long> CNPJ;
-            List<int> CodProduto = new List<int>();
+            List<int> CodClientes = new List<int>();
             StringBuilder Condicoes = new StringBuilder();
             int q = 0;
             // Aberta depois da cópia de Clientes em TMPClientes: uma falha daí em diante desfaz todas as fases.
@@ -131,7 +131,7 @@ namespace PedEletronico
                     {
                         for (int i = 0; i < DataR.Rows.Count; i++)
                         {
-                            CodProduto.Add(Convert.ToInt32(DataR.Rows[i].ItemArray.GetValue(0)));
+                            CodClientes.Add(Convert.ToInt32(DataR.Rows[i].ItemArray.GetValue(0)));
                             Geral.Atual = i;
                             PreparaInsert(CmdProd, "Clientes", "Cod_Cli,RazSocial_Cli,Obs_Cli,CNPJ_Cli,Limite_Cli,Condicao_Cli,CondPadrao_cli,Status_cli,Regiao_cli,Vendedor_cli,Saldo_cli,DTALVARA_cli,DtAlvaraFunc_cli",
                                           DataR.Rows[i].ItemArray.GetValue(0),

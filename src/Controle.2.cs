@@ -6,7 +6,7 @@ namespace PedEletronico
 {
     public class Controle
     {
-        int VersaoAutl;
+        int VersaoAtual;
 
         public bool VerificaAtualizacao()
         {
@@ -14,8 +14,8 @@ namespace PedEletronico
             {
                 PedEletronico.AtuVersao.Atualizacao at = new AtuVersao.Atualizacao();
                 System.Net.ServicePointManager.Expect100Continue = false;
-                VersaoAutl = Convert.ToInt32("0" + Persistencia.BuscaConfig("W_VersaoSoftware"));
-                if (at.VerificarAtualizacao(3, VersaoAutl))
+                VersaoAtual = Convert.ToInt32("0" + Persistencia.BuscaConfig("W_VersaoSoftware"));
+                if (at.VerificarAtualizacao(3, VersaoAtual))
                 {
                     Geral.Messa.Show("Existe uma nova versão do sistema, apos a instalação abra novamente o sistema");
                     FrmMensProg frm = new FrmMensProg(this, "Atualiza");
@@ -40,11 +40,11 @@ namespace PedEletronico
             
             PedEletronico.AtuVersao.Atualizacao at = new AtuVersao.Atualizacao();
             System.Net.ServicePointManager.Expect100Continue = false;
-            string A = at.BaixarAtualizacao(3, ref VersaoAutl);
+            string NComp = at.BaixarAtualizacao(3, ref VersaoAtual);
             if (File.Exists(@"C:\LORREMEX\Atualizacao.exe"))
                 File.Delete(@"C:\LORREMEX\Atualizacao.exe");
-            File.WriteAllBytes(@"C:\LORREMEX\Atualizacao.exe", Convert.FromBase64String(A));
-            Persistencia.GravaConfig("W_VersaoSoftware", VersaoAutl.ToString());
+            File.WriteAllBytes(@"C:\LORREMEX\Atualizacao.exe", Convert.FromBase64String(NComp));
+            Persistencia.GravaConfig("W_VersaoSoftware", VersaoAtual.ToString());
             try
             {
                 System.Diagnostics.Process.Start(@"C:\LORREMEX\Atualizacao.exe");

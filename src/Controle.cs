@@ -11,16 +11,16 @@ namespace PedEletronico
     /// </summary>
     public class Controle
     {
-        private int VersaoAutl;
+        private int VersaoAtual;
         //Verifica se existe alguma atualização.
         public bool VerificaAtualizacao()
         {
             try
             {
-                AtuVersao.Atualizacao WebSince = new AtuVersao.Atualizacao();
+                AtuVersao.Atualizacao WebService = new AtuVersao.Atualizacao();
                 ServicePointManager.Expect100Continue = false;
-                VersaoAutl = Convert.ToInt32("0" + Persistencia.BuscaConfig("W_VersaoSoftware"));
-                if (WebSince.VerificarAtualizacao(13, VersaoAutl))
+                VersaoAtual = Convert.ToInt32("0" + Persistencia.BuscaConfig("W_VersaoSoftware"));
+                if (WebService.VerificarAtualizacao(13, VersaoAtual))
                 {
                     Geral.Messa.Show("Existe uma nova versão do sistema, apos a instalação abra novamente o sistema");
 
@@ -41,18 +41,18 @@ namespace PedEletronico
         // Realiza a Atualização do sistema.
         public void Atualiza()
         {
-            AtuVersao.Atualizacao WebSince = new AtuVersao.Atualizacao();
+            AtuVersao.Atualizacao WebService = new AtuVersao.Atualizacao();
 
             ServicePointManager.Expect100Continue = false;
 
             string NComp;
-            NComp = WebSince.BaixarAtualizacao(13, ref VersaoAutl);
+            NComp = WebService.BaixarAtualizacao(13, ref VersaoAtual);
             if (File.Exists("C:\\TORVANIX\\Atualizacao.exe"))
             {
                 File.Delete("C:\\TORVANIX\\Atualizacao.exe");
             }
             File.WriteAllBytes("C:\\TORVANIX\\Atualizacao.exe", Convert.FromBase64String(NComp)); ;
-            Persistencia.GravaConfig("W_VersaoSoftware", VersaoAutl.ToString());
+            Persistencia.GravaConfig("W_VersaoSoftware", VersaoAtual.ToString());
             try
             {
                 Process.Start("C:\\TORVANIX\\Atualizacao.exe");

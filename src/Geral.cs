@@ -320,14 +320,14 @@ namespace PedEletronico
             // The "0" prefix makes a missing or empty setting parse as 0, while "15" becomes "015"
             // and still gives 15.
             int iver = Convert.ToInt32("0" + Persistencia.BuscaConfig("W_Versao"));
-            int ivermob = Convert.ToInt32("0" + Persistencia.ExecuteScalar("Select count(*) from Clientes"));
+            int iclientes = Convert.ToInt32("0" + Persistencia.ExecuteScalar("Select count(*) from Clientes"));
             // This runs on every call, before the schema steps. It refills an empty Clientes from
             // TmpClientes, using only columns that exist before step 15.
-            if (ivermob <= 0)
+            if (iclientes <= 0)
             {
-                ivermob = Convert.ToInt32("0" + Persistencia.ExecuteScalar("Select count(*) from TmpClientes"));
+                iclientes = Convert.ToInt32("0" + Persistencia.ExecuteScalar("Select count(*) from TmpClientes"));
 
-                if (ivermob > 0)
+                if (iclientes > 0)
                 {
                     Persistencia.ExecuteNoQuery("DELETE FROM Clientes");
                     Persistencia.ExecuteNoQuery("INSERT INTO Clientes(Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Condicao_Cli,Vendedor_Cli,TipoPrc_Cli,LimiteDes_Cli,CondPadrao_cli) select Cod_Cli,RazSocial_Cli,CNPJ_Cli,Limite_Cli,Status_Cli,Condicao_Cli,Vendedor_Cli,TipoPrc_Cli,LimiteDes_Cli,CondPadrao_cli from TMPClientes");
@@ -568,7 +568,7 @@ namespace PedEletronico
                     {
                         string[] p = Control.AccessibleName.Split(';');
                         OjPred.Height = Convert.ToInt32(p[0]);
-                        OjPred.Widht = Convert.ToInt32(p[1]);
+                        OjPred.Width = Convert.ToInt32(p[1]);
                         OjPred.Left = Convert.ToInt32(p[2]);
                         OjPred.Top = Convert.ToInt32(p[3]);
                         // Font size scales with height only. For example, 8.25 at propH 1.5 gives
@@ -576,7 +576,7 @@ namespace PedEletronico
                         Size = Convert.ToSingle(Convert.ToDecimal(Convert.ToDouble(p[4]) * propH));
 
                         Control.Height = Convert.ToInt32(OjPred.Height * propH);
-                        Control.Width = Convert.ToInt32(OjPred.Widht * propW);
+                        Control.Width = Convert.ToInt32(OjPred.Width * propW);
                         Control.Left = Convert.ToInt32(OjPred.Left * propW);
                         Control.Top = Convert.ToInt32(OjPred.Top * propH);
                     }

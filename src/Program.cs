@@ -26,7 +26,7 @@ namespace PedEletronico
         public struct SizePoint
         {
             public int Height;
-            public int Widht;
+            public int Width;
             public int Left;
             public int Top;
         }
