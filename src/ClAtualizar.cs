@@ -58,8 +58,6 @@ namespace PedEletronico
         
             List<long> CNPJ;
             List<int> CodClientes = new List<int>();
-            StringBuilder Condicoes = new StringBuilder();
-            int q = 0;
             // Aberta depois da cópia de Clientes em TMPClientes: uma falha daí em diante desfaz todas as fases.
             SQLiteTransaction Tudo = null;
             try
@@ -119,8 +117,6 @@ namespace PedEletronico
                         }
                         IntProd.Commit();
                     }
-                    q = 0;
-                    Condicoes.Remove(0, Condicoes.Length);
                     Geral.FaseAtual = "Atualizando Clientes";
                     DataR = ds.Tables["CADCLI"];
                     Geral.Total = DataR.Rows.Count;

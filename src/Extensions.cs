@@ -16,9 +16,7 @@ namespace PedEletronico
         {
             double retNum;
 
-            string UseVal = Convert.ToString(value);
-
-            return double.TryParse(UseVal, System.Globalization.NumberStyles.Any, null, out retNum );
+            return double.TryParse(value, System.Globalization.NumberStyles.Any, null, out retNum );
         } 
         /// <summary>
         /// Compara a palavra passada como protótipo no metodo com todos os valores enviados em Valores[].

@@ -16,7 +16,6 @@ namespace PedEletronico
         private DataTable CabPedido;
         private DataTable ItensPed;
         private TordeRa.PeDados2 WebDados ;
-        private DataTable Ret1;
         private DataTable Ret2;
         /// <summary>
         /// Construtora da Classe Faturamento
@@ -148,7 +147,6 @@ namespace PedEletronico
        
             int Status = 0;
             int Ind = 0;
-            bool Achou = false;
             TordeRa.Produto ProdAux = new TordeRa.Produto();
             List<TordeRa.Produto> Prods = new List<TordeRa.Produto>();
             

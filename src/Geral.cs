@@ -603,8 +603,8 @@ namespace PedEletronico
             double propH = 0;
             double propW = 0;
 
-            propH = Convert.ToDouble(Convert.ToDouble(Frm.Height) / Convert.ToDouble(TelaAtual.Height));
-            propW = Convert.ToDouble(Convert.ToDouble(Frm.Width) / Convert.ToDouble(TelaAtual.Width));
+            propH = Convert.ToDouble(Frm.Height) / Convert.ToDouble(TelaAtual.Height);
+            propW = Convert.ToDouble(Frm.Width) / Convert.ToDouble(TelaAtual.Width);
 
             ResizeControl(Frm.Controls, propH, propW);
         }

@@ -58,7 +58,6 @@ namespace PedEletronico
             tb.Rows.Add(row);
             try
             {
-                Cliente Cli = new Cliente();
                 // The six generic and similar spellings are merged into 'GENERICO/SIMILAR' before
                 // DISTINCT is applied, so the merged category appears only once.
                 Commando.CommandText = "SELECT Distinct CASE WHEN Ramo_prod in('MED.GENERICO','MED. SIMILAR','MED.GENERICOIMPORTADO','MED.SIMILARIMPORTADO','MED.GENERICO IMPORTADO','MED.SIMILAR IMPORTADO') THEN 'GENERICO/SIMILAR' ELSE Ramo_Prod END as Ramo_Prod FROM Produtos";
@@ -126,20 +125,10 @@ namespace PedEletronico
         /// </summary>
         public static SQLiteDataReader ExecuteQuery(string Comando)
         {
-            try
-            {
-                Commando.CommandText = Comando;
-                DatR = Commando.ExecuteReader();
+            Commando.CommandText = Comando;
+            DatR = Commando.ExecuteReader();
 
-                return DatR;
-            }
-            catch
-            {
-                throw;
-            }
-            finally
-            {
-            }
+            return DatR;
         }
         /// <summary>
         /// Builds a fresh command for the statement, so no parameters are sent. The shared command
@@ -396,12 +385,12 @@ namespace PedEletronico
                         Prod.InPromocao = (Convert.ToInt32("0" + DatR.GetValue(11)) != 0);
                         lst.Add(Prod);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     { }
                 }
                 return lst;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new List<ProdPedido>();
             }
@@ -671,7 +660,7 @@ namespace PedEletronico
 
             }
 
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return Preco;
@@ -792,7 +781,7 @@ namespace PedEletronico
                 Commando.CommandText = sql;
                 return Convert.ToString( Commando.ExecuteScalar());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "";
             }
@@ -824,19 +813,18 @@ namespace PedEletronico
         /// </summary>
         public static void AlterarPedido(Pedido Ped)
         {
-            // Concatenation never yields null, so the ?? "" is never applied.
-            Commando.CommandText = ("DELETE  FROM PEDIDOS WHERE Numero =" + Ped.Numero) ?? "";
+            Commando.CommandText = "DELETE  FROM PEDIDOS WHERE Numero =" + Ped.Numero;
             Commando.ExecuteNonQuery();
-            Commando.CommandText = ("DELETE  FROM PEDIDO_Itens WHERE NumPedido =" + Ped.Numero) ?? "";
+            Commando.CommandText = "DELETE  FROM PEDIDO_Itens WHERE NumPedido =" + Ped.Numero;
             Commando.ExecuteNonQuery();
             GravarPedido(Ped);
         }
 
         public static void RemoverPedido(Pedido Ped)
         {
-            Commando.CommandText = ("DELETE  FROM PEDIDOS WHERE Numero =" + Ped.Numero) ?? "";
+            Commando.CommandText = "DELETE  FROM PEDIDOS WHERE Numero =" + Ped.Numero;
             Commando.ExecuteNonQuery();
-            Commando.CommandText = ("DELETE  FROM PEDIDO_Itens WHERE NumPedido =" + Ped.Numero) ?? "";
+            Commando.CommandText = "DELETE  FROM PEDIDO_Itens WHERE NumPedido =" + Ped.Numero;
             Commando.ExecuteNonQuery();
         }
 
@@ -940,7 +928,6 @@ namespace PedEletronico
         {
             try
             {
-                Pedido Peds= new Pedido();
                 DateTime DG;
                 List<Produto> ProdP = new List<Produto>();
                 Pedido P = new Pedido();
