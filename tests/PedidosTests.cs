@@ -7,7 +7,8 @@ using Xunit;
 namespace PedEletronico.Tests
 {
     /// <summary>
-    /// Jobs 5 a 9, com o catálogo trazido do distribuidor para o CNPJ da FARMACIA CENTRAL (cliente 1).
+    /// Produtos, pedidos, envio, retorno e lista dos pedidos, com o catálogo trazido do distribuidor
+    /// para o CNPJ da FARMACIA CENTRAL (cliente 1).
     /// </summary>
     public class PedidosTests
     {
