@@ -24,7 +24,7 @@ namespace PedEletronico
     {
         public static Form FrmPrinc { get; set; }
 
-        private static Form frop;
+        private static Form FrmOpaca;
 
         public static int Total { get; set; }
         public static int Atual { get; set; }
@@ -40,13 +40,13 @@ namespace PedEletronico
         /// </summary>
         public static void IniciarFrmOpaca()
         {
-            frop = new Form();
-            frop.BackColor = System.Drawing.Color.Black;
-            frop.Opacity = 0.3;
-            frop.WindowState = FormWindowState.Maximized;
-            frop.FormBorderStyle = FormBorderStyle.FixedSingle;
-            frop.Show();
-            frop.FormBorderStyle = FormBorderStyle.None;
+            FrmOpaca = new Form();
+            FrmOpaca.BackColor = System.Drawing.Color.Black;
+            FrmOpaca.Opacity = 0.3;
+            FrmOpaca.WindowState = FormWindowState.Maximized;
+            FrmOpaca.FormBorderStyle = FormBorderStyle.FixedSingle;
+            FrmOpaca.Show();
+            FrmOpaca.FormBorderStyle = FormBorderStyle.None;
         }
 
         /// <summary>
@@ -105,11 +105,11 @@ namespace PedEletronico
         public static bool CliTO { get; set; }
 
         /// <summary>
-        /// Call only after IniciarFrmOpaca; before that frop is null.
+        /// Call only after IniciarFrmOpaca; before that FrmOpaca is null.
         /// </summary>
         public static void FecharFrmOpaca()
         {
-            frop.Close();
+            FrmOpaca.Close();
         }
 
         /// <summary>
@@ -186,15 +186,10 @@ namespace PedEletronico
             if (cli == null)
                 return;
 
-            object I1 = Resources.Est1;
-            object I2 = Resources.Est2;
-            object I3 = Resources.Est3;
-
-
             Produtos = Persistencia.BuscarProdutos();
-            Produtos.UpdateAll(i => i.Estoque > 10, b => b.Imagem = I1);
-            Produtos.UpdateAll(i => (i.Estoque > 0) && (i.Estoque <= 10), b => b.Imagem = I3);
-            Produtos.UpdateAll(i => i.Estoque <= 0, b => b.Imagem = I2);
+            Produtos.UpdateAll(i => i.Estoque > 10, b => b.Imagem = Resources.Est1);
+            Produtos.UpdateAll(i => (i.Estoque > 0) && (i.Estoque <= 10), b => b.Imagem = Resources.Est3);
+            Produtos.UpdateAll(i => i.Estoque <= 0, b => b.Imagem = Resources.Est2);
         }
         private static Dictionary<string, Form> TelasAbertas = new Dictionary<string, Form>();
         public static Dictionary<string, Size> SizeTelas = new Dictionary<string, Size>();
