@@ -519,16 +519,15 @@ namespace PedEletronico
                 AnalisaControl(Tela.Controls);
                 SizeTelas.Add(Tela.ToString().Substring(0, Tela.ToString().IndexOf(",")), Tela.Size);
                 TelasAbertas.Add(Nome, Tela);
-                // MdiParent is set before Show so the form opens inside Parent. A modal form can't
-                // be an MDI child: ShowDialog would throw.
-                if (!Modal)
-                    Tela.MdiParent = Parent;
                 if (Modal)
                 {
+                    // A modal form can't be an MDI child: ShowDialog would throw.
                     Tela.ShowDialog();
                 }
                 else
                 {
+                    // MdiParent is set before Show so the form opens inside Parent.
+                    Tela.MdiParent = Parent;
                     Tela.Show();
                 }
             }
