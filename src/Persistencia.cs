@@ -463,7 +463,6 @@ namespace PedEletronico
         /// </summary>
         private static  void CarregarMelhoresGeral(string Excessoes)
         {
-            List<ProdPedido> lst = new List<ProdPedido>();
             lstMelhores.Clear();
             Commando.Parameters.Clear();
             string ListaExcessoes = ParametrosExcessoes(Excessoes);
